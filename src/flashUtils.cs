@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
 using System.Threading;
 using LibUsbDotNet;
@@ -259,6 +260,45 @@ namespace BBFlasher
             }
 
             return "";
+        }
+
+        /// <summary>
+        /// Reads an Intel HEX file into a buffer of 0xff that covers every address a record can reach.
+        /// Data records (00) are stored, the end-of-file record (01) ends the file and other records are
+        /// skipped. startAddr is the lowest data address and endAddr the highest plus one.
+        /// </summary>
+        public byte[] ReadHex(string fileName, out int startAddr, out int endAddr)
+        {
+            byte[] dataBuffer = new byte[0x10000 + 0xff];
+            for (int q = 0; q < dataBuffer.Length; q++)
+            {
+                dataBuffer[q] = 0xff;
+            }
+            startAddr = dataBuffer.Length;
+            endAddr = 0;
+
+            foreach (string line in File.ReadAllLines(fileName))
+            {
+                if (!line.StartsWith(":"))
+                    continue;
+
+                int count = Convert.ToInt32(line.Substring(1, 2), 16);
+                int addr = Convert.ToInt32(line.Substring(3, 4), 16);
+                int type = Convert.ToInt32(line.Substring(7, 2), 16);
+                if (type == 1)
+                    break;
+                if (type != 0)
+                    continue;
+
+                for (int i = 0; i < count; i++)
+                {
+                    dataBuffer[addr + i] = Convert.ToByte(line.Substring(9 + i * 2, 2), 16);
+                }
+                startAddr = Math.Min(startAddr, addr);
+                endAddr = Math.Max(endAddr, addr + count);
+            }
+
+            return dataBuffer;
         }
 
         public string FlashGP(byte[] dataBuffer, int startAddr, int endAddr)
