@@ -21,10 +21,11 @@ namespace BBFlasher
         public bool sendGP(int length, bool continues = true)
         {
             // Sends length + 1 + 4 bytes, so a 128-byte block goes out as a 133-byte feature
-            // report.
+            // report. A failed send is tried once more through the call with continues set, which
+            // returns true when its send fails as well.
             if(deviceGP.SendFeatureReport(outputReportBuffer, (length + 1 + 4), false))
             {
-                sendGP(length, true);
+                return continues || sendGP(length, true);
             }
 
             return false;
@@ -93,7 +94,8 @@ namespace BBFlasher
             foreach (UsbRegistry regDevice in UsbDevice.AllDevices)
             {
                 UsbDevice devHandle;
-                regDevice.Open(out devHandle);
+                if (regDevice.Open(out devHandle))
+                    devHandle.Close();
 
                 if (regDevice.Name == "ATmega32U4")
                 {
@@ -114,7 +116,8 @@ namespace BBFlasher
             foreach (UsbRegistry regDevice in UsbDevice.AllDevices)
             {
                 UsbDevice devHandle;
-                regDevice.Open(out devHandle);
+                if (regDevice.Open(out devHandle))
+                    devHandle.Close();
 
                 if (regDevice.Name == "ATmega32U2")
                 {
@@ -192,7 +195,9 @@ namespace BBFlasher
             TextBox tboxgpa = (TextBox)form.Controls.Find("textBoxgpa", true)[0];
 
             int index = 0;
-            GPA_CMD(0, 0, 3, 0x11, 7, dataBuffer, startAddr);
+            string error = GPA_CMD(0, 0, 3, 0x11, 7, dataBuffer, startAddr);
+            if (error != "")
+                return error;
             byte[] response = new byte[65];
             while (startAddr < endAddr)
             {
@@ -203,19 +208,30 @@ namespace BBFlasher
                 // forced repaint.
                 form.Update();
 
-                // Each pass sends one 128-byte page as 58 + 58 + 12 bytes.
-                GPA_CMD((byte)(startAddr & 0xFF), (byte)((startAddr >> 8) & 0xFF), 0x01, 0x00, 64, dataBuffer, startAddr);
+                // Each pass sends one 128-byte page as 58 + 58 + 12 bytes; the first failed command
+                // ends the upload.
+                error = GPA_CMD((byte)(startAddr & 0xFF), (byte)((startAddr >> 8) & 0xFF), 0x01, 0x00, 64, dataBuffer, startAddr);
+                if (error != "")
+                    return error;
                 startAddr += 58;
 
-                GPA_CMD((byte)(startAddr & 0xFF), (byte)((startAddr >> 8) & 0xFF), 0x01, 0x00, 64, dataBuffer, startAddr);
+                error = GPA_CMD((byte)(startAddr & 0xFF), (byte)((startAddr >> 8) & 0xFF), 0x01, 0x00, 64, dataBuffer, startAddr);
+                if (error != "")
+                    return error;
                 startAddr += 58;
-                GPA_CMD((byte)(startAddr & 0xFF), (byte)((startAddr >> 8) & 0xFF), 0x01, 0x00, 18, dataBuffer, startAddr);
+                error = GPA_CMD((byte)(startAddr & 0xFF), (byte)((startAddr >> 8) & 0xFF), 0x01, 0x00, 18, dataBuffer, startAddr);
+                if (error != "")
+                    return error;
                 startAddr += 12;
                 
                 // index counts pages from 0 in steps of 128, whatever startAddr is.
-                GPA_CMD((byte)(index & 0xFF), (byte)((index >> 8) & 0xFF), 0x05, 0x11, 7, dataBuffer, startAddr);
+                error = GPA_CMD((byte)(index & 0xFF), (byte)((index >> 8) & 0xFF), 0x05, 0x11, 7, dataBuffer, startAddr);
+                if (error != "")
+                    return error;
                 index += 128;
-                GPA_CMD((byte)(index & 0xFF), (byte)((index >> 8) & 0xFF), 0x03, 0x11, 7, dataBuffer, startAddr);
+                error = GPA_CMD((byte)(index & 0xFF), (byte)((index >> 8) & 0xFF), 0x03, 0x11, 7, dataBuffer, startAddr);
+                if (error != "")
+                    return error;
             }
 
 

@@ -10,6 +10,11 @@ namespace LibUsbDotNet
 {
     public class UsbDevice
     {
+        public bool Close()
+        {
+            return true;
+        }
+
         public static List<UsbRegistry> AllDevices
         {
             get

@@ -1,7 +1,8 @@
 // Stand-in for the USBInterface HID library, which no package registry here serves: only the
 // members that flashUtils calls. The USB bus is a folder, named by BBFLASHER_USB, else "usb" in the
 // current directory; the device VVVV:PPPP is the file VVVV_PPPP there (upper-case hex), and all
-// that is sent to the device is appended to that file.
+// that is sent to the device is appended to that file. Deleting the file unplugs the device: sends
+// to it fail until a file of that name is back.
 using System;
 using System.IO;
 
@@ -9,7 +10,7 @@ namespace USBInterface
 {
     public class USBDevice : IDisposable
     {
-        FileStream file;
+        string path;
 
         /// <summary>
         /// Throws when the bus has no such device.
@@ -17,8 +18,9 @@ namespace USBInterface
         public USBDevice(ushort vendorId, ushort productId, string serialNumber, bool hasReportIds, int readTimeout)
         {
             string bus = Environment.GetEnvironmentVariable("BBFLASHER_USB") ?? "usb";
-            file = new FileStream(Path.Combine(bus, vendorId.ToString("X4") + "_" + productId.ToString("X4")), FileMode.Open, FileAccess.Write);
-            file.Seek(0, SeekOrigin.End);
+            path = Path.Combine(bus, vendorId.ToString("X4") + "_" + productId.ToString("X4"));
+            if (!File.Exists(path))
+                throw new FileNotFoundException("No such device", path);
         }
 
         /// <summary>
@@ -26,8 +28,10 @@ namespace USBInterface
         /// </summary>
         public bool SendFeatureReport(byte[] buffer, int length, bool wait)
         {
-            file.Write(buffer, 0, length);
-            file.Flush();
+            if (!File.Exists(path))
+                return true;
+            using (FileStream file = new FileStream(path, FileMode.Append))
+                file.Write(buffer, 0, length);
             return false;
         }
 
@@ -41,7 +45,6 @@ namespace USBInterface
 
         public void Dispose()
         {
-            file.Dispose();
         }
     }
 }

@@ -49,7 +49,8 @@ namespace BBFlasher.Tests
         public void FlashGP_SendsEach128ByteBlockAsAFeatureReport()
         {
             string gp = Plug("16C0_0A5F");
-            form.FlashGPFile(Hex(":0400000001020304F2", ":02009000AABB09", ":00000001FF"));
+            string hex = Hex(":0400000001020304F2", ":02009000AABB09", ":00000001FF");
+            form.FlashGPFile(hex);
 
             byte[][] reports = Reports(gp, 133);
             Assert.Equal(2, reports.Length);
@@ -57,6 +58,11 @@ namespace BBFlasher.Tests
             Assert.Equal(new byte[] { 2, 0x80, 0x00 }, reports[1].Take(3));
             Assert.Equal(new byte[] { 0xff, 0xAA, 0xBB, 0xff }, reports[1].Skip(4 + 0x0f).Take(4));
             Assert.EndsWith("Done." + Environment.NewLine, Shown("textBoxgp"));
+
+            // The button is let go during the first block, so every send fails from then on.
+            form.Controls.Find("textBoxgp", true)[0].TextChanged += (sender, e) => File.Delete(gp);
+            form.FlashGPFile(hex);
+            Assert.Contains("Button was released prematurely", Shown("textBoxgp"));
         }
 
         [Fact]
@@ -74,6 +80,15 @@ namespace BBFlasher.Tests
             Assert.Equal(new byte[] { 0, 3, 0x00, 0x00, 0x05, 0x11, 7 }, reports[4].Take(7));
             Assert.Equal(new byte[] { 0, 5, 0xff }, reports[6].Take(3));
             Assert.EndsWith("Done." + Environment.NewLine, Shown("textBoxgpa"));
+
+            // The device drops out during the first of two pages and is back for the second.
+            int dots = 0;
+            form.Controls.Find("textBoxgpa", true)[0].TextChanged += (sender, e) =>
+            {
+                if (++dots == 1) File.Delete(gpa); else File.WriteAllBytes(gpa, new byte[0]);
+            };
+            form.FlashGPAFile(Hex(":03000000010203F7", ":01008000AAD5", ":00000001FF"));
+            Assert.EndsWith("Failed to Write, lost device" + Environment.NewLine, Shown("textBoxgpa"));
         }
 
         [Fact]
