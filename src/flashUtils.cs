@@ -138,9 +138,9 @@ namespace BBFlasher
 
         /// <summary>
         /// Builds a 65-byte report with byte 0 set to 0 and command 3 in byte 1. Unused bytes stay
-        /// 0xff. Callers pass the address low byte as High.
+        /// 0xff.
         /// </summary>
-        private string GPA_CMD(byte High, byte Low, byte Action1, byte action2, byte count, byte[] dataBuffer, int startAddr)
+        private string GPA_CMD(byte addressLow, byte addressHigh, byte action1, byte action2, byte count, byte[] dataBuffer, int startAddr)
         {
             byte[] write = new byte[65];
             for (int q = 0; q < 65; q++)
@@ -149,9 +149,9 @@ namespace BBFlasher
             }
             write[0] = 0x00;
             write[1] = 0x03;
-            write[2] = High;
-            write[3] = Low;
-            write[4] = Action1;
+            write[2] = addressLow;
+            write[3] = addressHigh;
+            write[4] = action1;
             write[5] = action2;
             write[6] = count;
 
