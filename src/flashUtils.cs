@@ -59,7 +59,7 @@ namespace BBFlasher
                               true,
                               16);
             }
-            catch(Exception e)
+            catch(Exception)
             {
                 return false;
             }
@@ -77,7 +77,7 @@ namespace BBFlasher
                               false,
                               8);
             }
-            catch(Exception e)
+            catch(Exception)
             {
                 return false;
             }
