@@ -198,7 +198,6 @@ namespace BBFlasher
             string error = GPA_CMD(0, 0, 3, 0x11, 7, dataBuffer, startAddr);
             if (error != "")
                 return error;
-            byte[] response = new byte[65];
             while (startAddr < endAddr)
             {
                 // Update text element with progress
@@ -236,7 +235,7 @@ namespace BBFlasher
 
 
             // Command 5 with 0xff padding is sent once, after all pages.
-            response = new byte[65];
+            byte[] response = new byte[65];
 
             response[0] = 0;
             response[1] = 5;
